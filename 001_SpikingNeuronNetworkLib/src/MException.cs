@@ -1,0 +1,11 @@
+using System;
+
+namespace SpikingNeuronNetwork.Lib
+{
+    public class MException : Exception
+    {
+        public MException(String message) : base(message)
+        {
+        }
+    }
+}
