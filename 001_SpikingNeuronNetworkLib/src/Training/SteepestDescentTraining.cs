@@ -1,4 +1,3 @@
-using System.Runtime.Remoting.Messaging;
 using SpikingNeuronNetwork.Lib.Interfaces;
 
 namespace SpikingNeuronNetwork.Lib.Training
