@@ -207,9 +207,9 @@ namespace SpikingNeuronNetwork.Lib.NeuronModels
                     }
                 }
 
-                // Regions other than ExcitableOscillatory and TonicSpiking stop as soon as all
-                // inputs are applied, even if no output spike has fired.
-                if (spikesSent && (OperatingRegion != OperatingRegion.ExcitableOscillatory && OperatingRegion != OperatingRegion.TonicSpiking)) break;
+                // Regions other than SpikeGeneration and TonicSpiking stop as soon as all inputs
+                // are applied, since no output spike can follow.
+                if (spikesSent && (OperatingRegion != OperatingRegion.SpikeGeneration && OperatingRegion != OperatingRegion.TonicSpiking)) break;
 
                 // An output spike fires only on an upward crossing of the threshold between
                 // consecutive steps, so one crossing never yields two spikes.
@@ -239,9 +239,9 @@ namespace SpikingNeuronNetwork.Lib.NeuronModels
                 // Integration continues while time is within MaxNumericalIntegrationIterations,
                 // which is compared with time here, not with a step count.
                 if (State.Time <= tMax) continue;
-                // ExcitableOscillatory never stops on the time limit; only the spike-count return
-                // or the spikesSent break ends it.
-                if (OperatingRegion == OperatingRegion.ExcitableOscillatory)
+                // SpikeGeneration never stops on the time limit, since the phase is drifting up to
+                // a spike; only the spike-count return or the spikesSent break ends it.
+                if (OperatingRegion == OperatingRegion.SpikeGeneration)
                     continue;
                 // TonicSpiking keeps running past the limit until an output spike occurs after the
                 // current input spike's time; any other region stops here.
