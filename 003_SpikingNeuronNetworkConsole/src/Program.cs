@@ -26,11 +26,11 @@ namespace SpikingNeuronNetwork.Console
 			};
 
 			// Create a theta neuron with 4 inputs, a time constant of 10 milliseconds, and a reset potential of -1 millivolt
-			var thetaNeuron1 = new ThetaNeuron(numberOfInputs: 4, neuronTimeConstant: .01, resetPotential: -.001);
+			var thetaNeuron1 = new ThetaNeuron(numInputs: 4, weightIni: .01, newIo: -.001);
 			System.Console.WriteLine(thetaNeuron1);
 
 			// Run the theta neuron using manual update rule to produce output spikes for the specified duration
-			thetaNeuron1.Method = SimulationMethod.ManualUpdateRule;
+			thetaNeuron1.Method = SimulationMethod.EventDriven;
 			// ToList evaluates the run once, so the spikes can be counted and indexed by position
 			// below.
 			var outputSpikesManual = thetaNeuron1.RunThetaNeuron(inputSpikeTimes, 3).ToList();
@@ -39,7 +39,7 @@ namespace SpikingNeuronNetwork.Console
 			thetaNeuron1.ResetState();
 			// The ResetState call above is needed so this run starts from the same state as the
 			// first, not from where the manual run ended.
-			thetaNeuron1.Method = SimulationMethod.ByHandIntegration;
+			thetaNeuron1.Method = SimulationMethod.Numerical;
 			var outputSpikeTimes2 = thetaNeuron1.RunThetaNeuron(inputSpikeTimes, 3).ToList();
 
 			// Check the differences in the method's output
@@ -83,8 +83,8 @@ namespace SpikingNeuronNetwork.Console
 
                 // Initialize the second neuron with 1 input, a very long time-constant (sudden propagation), and a
                 // reset potential of -1mV.
-                var thetaNeuron2 = new ThetaNeuron(numberOfInputs: 1, neuronTimeConstant: 1000000,
-                    resetPotential: -0.001);
+                var thetaNeuron2 = new ThetaNeuron(numInputs: 1, weightIni: 1000000,
+                    newIo: -0.001);
 
                 // Simulate this neuron, which will simply "append" the spike times.
                 thetaNeuron2.RunThetaNeuron(inputIntoSecondSpikes, 3);
