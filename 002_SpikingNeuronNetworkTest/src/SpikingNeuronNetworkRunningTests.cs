@@ -32,6 +32,27 @@ namespace SpikingNeuronNetwork.Test
         }
 
         [TestMethod]
+        public void ThetaNeuronNetworkRandomWeightsTest()
+        {
+            // Two inputs and twenty neurons give 22 * 20 - 20 = 420 possible synapses, about half
+            // of them drawn with weights in [-1, 1), none into an input and none onto itself.
+            var snn = new Lib.SpikingNeuronNetwork(2, 20, typeof(ThetaNeuron), 1e6, null);
+            var numSynapses = 0;
+            for (var i = 0; i < 22; i++)
+            {
+                var outputSynapses = snn.GetNeuronsOutputSynapses(i);
+                Assert.IsTrue(outputSynapses.All(x => x.OutputNeuronIndex >= 2 && x.OutputNeuronIndex != i));
+                numSynapses += outputSynapses.Count;
+                if (i >= 2)
+                {
+                    Assert.IsTrue(snn.GetStandAloneNeuron(i).Weights.Values.All(w => Math.Abs(w) <= 1));
+                }
+            }
+
+            Assert.IsTrue(numSynapses > 150 && numSynapses < 270, "Synapses: " + numSynapses);
+        }
+
+        [TestMethod]
         public void ThetaNeuronNetworkBasicRunCompareOneInputTest()
         {
             var inputSpikeTimes = new List<Spike> { new Spike { Time = 1.0, NeuronIndex = 0 } };
