@@ -69,6 +69,15 @@ namespace SpikingNeuronNetwork.Test
         }
 
         [TestMethod]
+        public void ThetaNeuronSecondSpikeAfterFirstMethodTest()
+        {
+            // Fires at about 2.074 on input 0, then drifts from its reset phase until input 1 at
+            // 6.0 makes it fire again at about 7.840.
+            var neuron = new ThetaNeuron(new List<double> { 0.9, 0.8 }, -1e-3);
+            TestHelper.CompareNumericalAndEventDrivenSpikeTrains(neuron, new List<Spike> { new Spike { Time = 1.0, NeuronIndex = 0 }, new Spike { Time = 6.0, NeuronIndex = 1 } });
+        }
+
+        [TestMethod]
         public void ThetaNeuronStackedTest()
         {
             // The loop runs up to 1000 freshly constructed neurons and stops at the first one that
@@ -88,9 +97,9 @@ namespace SpikingNeuronNetwork.Test
                 Console.WriteLine("A second neuron is simulated in connection to the output of the previous neuron");
                 var neuron2 = new ThetaNeuron(1, 1e6, -1e-3);
                 // Each output spike gets its own input index j, while neuron2 has only one input.
-                // Spikes with j of 1 or more are passed on without being filtered here.
+                // Spikes with j of 1 or more have no input there and are dropped.
                 var inputSpikes = numericalSpikes.Select((t, j) => new Spike { Time = t.Time, NeuronIndex = j })
-                    .ToList();
+                    .Where(x => x.NeuronIndex < neuron2.NumInputs).ToList();
 
                 var neuron2NumericalSpikes = neuron2.RunThetaNeuron(inputSpikes).ToList();
 

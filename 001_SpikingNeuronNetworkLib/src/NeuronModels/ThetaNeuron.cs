@@ -382,9 +382,11 @@ namespace SpikingNeuronNetwork.Lib.NeuronModels
                 State.StateVariable = 2 * Math.Atan(c2);
                 if (eventSpikes.Count > 0)
                 {
-                    // After a spike the resting neuron's phase is reset instead of following the
-                    // flow on from Pi.
+                    // After a spike the phase restarts from PostSpikeState at the spike's time and
+                    // follows the same flow on to newTime.
                     State.StateVariable = PostSpikeState;
+                    State.Time = eventSpikes.Last().Time;
+                    State.StateVariable = 2 * Math.Atan(GetC2(newTime - State.Time));
                 }
             }
 
