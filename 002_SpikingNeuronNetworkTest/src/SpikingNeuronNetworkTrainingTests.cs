@@ -284,6 +284,31 @@ namespace SpikingNeuronNetwork.Test
             }
         }
 
+        [TestMethod]
+        public void ThetaNeuronNetworkOneInputOutputSpikeTimeDerivatives()
+        {
+            // A history with a single input takes the closed-form derivatives, which must agree
+            // with the numerical ones.
+            Lib.SpikingNeuronNetwork thetaNeuronNetwork =
+                new Lib.SpikingNeuronNetwork(
+                    1,
+                    1,
+                    typeof(ThetaNeuron),
+                    0.01,
+                    new Dictionary<string, string>
+                    {
+                        { "Io", "0.001" },
+                        { "Method", "EventDriven" }
+                    });
+
+            NeuronFiringHistory firingHistory = thetaNeuronNetwork.RunSpikingNeuronNetwork(new List<Spike> { new Spike { Time = 1.0, NeuronIndex = 0 } })[1];
+            NeuronDerivativeParameters analytical = thetaNeuronNetwork.CalculateOutputSpikeTimeDerivatives(firingHistory).Values.Single();
+            NeuronDerivativeParameters numerical = thetaNeuronNetwork.CalculateOutputSpikeTimeDerivativesNumerical(firingHistory).Values.Single();
+
+            Assert.AreEqual(numerical.OutputSpikeTimeToInputSpikeTimeDerivative, analytical.OutputSpikeTimeToInputSpikeTimeDerivative, 1e-3);
+            Assert.AreEqual(numerical.OutputSpikeTimeToWeightDerivative, analytical.OutputSpikeTimeToWeightDerivative, 1e-3);
+        }
+
         /// <summary>
         /// Validate the network response equals an input's desired spike train
         /// </summary>

@@ -297,9 +297,10 @@ namespace SpikingNeuronNetwork.Lib.NeuronModels
             if (neuronFiringHistory.SpikeStats.Count == 1)
             {
                 var term1 = Math.Pow(Math.Tan(effectiveFinalSpikeStateData / 2), 2) + Alpha * Io;
+                var term2 = Math.Pow(Alpha * effectiveWeightData, 2) + 2 * Alpha * effectiveWeightData * Math.Tan(effectiveFinalSpikeStateData / 2);
                 dputDinToDoutTOut[neuronFiringHistory.SpikeStats.First().Synapse] = new NeuronDerivativeParameters
                 {
-                    OutputSpikeTimeToInputSpikeTimeDerivative = term1 / (term1 + Math.Pow(Alpha * effectiveWeightData, 2) + 2 * Alpha * effectiveWeightData + Math.Tan(effectiveFinalSpikeStateData / 2))
+                    OutputSpikeTimeToInputSpikeTimeDerivative = term2 / (term1 + term2)
                     , OutputSpikeTimeToWeightDerivative = -Alpha / (Math.Pow(Math.Tan(effectiveFinalSpikeStateRawData / 2), 2) + Alpha * Io)
                 };
                 return dputDinToDoutTOut;
