@@ -218,6 +218,73 @@ namespace SpikingNeuronNetwork.Test
         }
 
         [TestMethod]
+        public void ThetaNeuronNetworkSimpleTrainBatchWithMomentum()
+        {
+            Lib.SpikingNeuronNetwork thetaNeuronNetwork =
+                new Lib.SpikingNeuronNetwork(
+                    3,
+                    1,
+                    typeof(ThetaNeuron),
+                    0.01,
+                    new Dictionary<string, string>
+                    {
+                        { "Io", "0.001" },
+                        { "Method", "EventDriven" }
+                    });
+
+            List<SpikeSet> trainingPatterns = GetSimpleSpikeSet(3);
+            var trainingAlgorithm =
+                new TrainNetwork(
+                    new TrainingStats
+                    {
+                        OriginalNetwork = thetaNeuronNetwork,
+                        TrainingSet = trainingPatterns,
+                        LearningRate = 1e-5,
+                        MomentumLearningRate = 2e-6,
+                        MaximumErrorAfterTraining = 0.01,
+                        MaximumNumberOfTrainingEpochs = 10000,
+                        ErrorCalculator = new SumOfSquaredSpikingError(),
+                        TrainingAlgorithm = new SteepestDescentWithMomentumTraining(),
+                        TrainingMethod = TrainingMethod.Batch
+                    });
+
+            Assert.IsTrue(trainingAlgorithm.StartTraining());
+            ValidateEachPatternResponse(trainingPatterns, thetaNeuronNetwork);
+        }
+
+        [TestMethod]
+        public void ThetaNeuronNetworkTrainStopsAfterMaximumEpochs()
+        {
+            Lib.SpikingNeuronNetwork thetaNeuronNetwork =
+                new Lib.SpikingNeuronNetwork(
+                    3,
+                    1,
+                    typeof(ThetaNeuron),
+                    0.01,
+                    new Dictionary<string, string>
+                    {
+                        { "Io", "0.001" },
+                        { "Method", "EventDriven" }
+                    });
+
+            // An error of 1e-9 is out of reach in four epochs, so all four run and are counted.
+            var trainingAlgorithm =
+                new TrainNetwork(
+                    thetaNeuronNetwork,
+                    GetSimpleSpikeSet(3),
+                    1e-5,
+                    1e-9,
+                    4,
+                    new SumOfSquaredSpikingError(),
+                    new SteepestDescentTraining(),
+                    TrainingMethod.Batch);
+
+            Assert.IsFalse(trainingAlgorithm.StartTraining());
+            Assert.AreEqual(4, trainingAlgorithm.TrainingStats.NumEpochs);
+            CollectionAssert.AreEqual(new[] { 1, 2, 3, 4 }, trainingAlgorithm.TrainingStats.PerEpochStats.Keys.ToList());
+        }
+
+        [TestMethod]
         public void ThetaNeuronNetworkCheckErrorGradient()
         {
             Lib.SpikingNeuronNetwork thetaNeuronNetwork =

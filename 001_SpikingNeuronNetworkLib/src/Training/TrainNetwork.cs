@@ -103,9 +103,8 @@ namespace SpikingNeuronNetwork.Lib.Training
 
             ErrorDerivativeParametersBatch errorDerivativeParametersBatchPrev = null;
             int epoch;
-            // Runs at most MaximumNumberOfTrainingEpochs - 1 epochs, since the count starts at 1
-            // and the bound is exclusive.
-            for (epoch = 1; epoch < TrainingStats.MaximumNumberOfTrainingEpochs; ++epoch)
+            // Runs at most MaximumNumberOfTrainingEpochs epochs, counting from 1.
+            for (epoch = 1; epoch <= TrainingStats.MaximumNumberOfTrainingEpochs; ++epoch)
             {
                 Console.WriteLine("Epoch: " + epoch);
                 int trainSpikeSetIndex = 0;
@@ -189,8 +188,8 @@ namespace SpikingNeuronNetwork.Lib.Training
                 }
             }
 
-            // After a full loop epoch equals the maximum, so that value is what gets added.
-            TrainingStats.NumEpochs += epoch;
+            // After a full loop epoch is one past the last epoch that ran.
+            TrainingStats.NumEpochs += epoch - 1;
             return false;
         }
 
