@@ -169,13 +169,12 @@ namespace SpikingNeuronNetwork.Lib
 
         public bool Remove(Spike spike)
         {
-            if (!_baseQueue.ContainsKey(spike.Time))
+            if (!Contains(spike))
             {
                 return false;
             }
 
-            // If the time holds a single index, the whole key is removed without checking that the
-            // index matches.
+            // If the time holds only this index, the whole key is removed.
             if (_baseQueue[spike.Time].Count == 1)
             {
                 _baseQueue.Remove(spike.Time);

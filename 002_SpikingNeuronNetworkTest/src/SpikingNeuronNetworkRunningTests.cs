@@ -111,6 +111,20 @@ namespace SpikingNeuronNetwork.Test
         }
 
         [TestMethod]
+        public void SpikePriorityQueueRemoveOnlyMatchingSpikeTest()
+        {
+            // A spike of neuron 1 at a time that holds only spikes of other neurons is not there to
+            // remove or update.
+            var queue = new SpikePriorityQueue(new List<Spike> { new Spike { Time = 1.0, NeuronIndex = 0 } });
+            Assert.IsFalse(queue.Remove(new Spike { Time = 1.0, NeuronIndex = 1 }));
+            Assert.AreEqual(1, queue.Count);
+
+            queue.Add(new Spike { Time = 1.0, NeuronIndex = 2 });
+            Assert.IsFalse(queue.Update(new Spike { Time = 1.0, NeuronIndex = 1 }, 3.0));
+            Assert.AreEqual(2, queue.Count);
+        }
+
+        [TestMethod]
         [ExpectedException(typeof(ArgumentException))]
         public void ThetaNeuronNetworkBadNeuronTypeTest()
         {
