@@ -237,8 +237,10 @@ namespace SpikingNeuronNetwork.Lib
                         });
                     }
                  
-                    //Updated queue with neuron's new spike
-                    spikeQueue.Update(oldSpike, neuronb.NextSpikeTime);
+                    //Updated queue with neuron's new spike; a neuron that has fired has no old spike
+                    //left in the queue, so its new spike is added
+                    if (!spikeQueue.Update(oldSpike, neuronb.NextSpikeTime) && !double.IsInfinity(neuronb.NextSpikeTime))
+                        spikeQueue.Add(new Spike { Time = neuronb.NextSpikeTime, NeuronIndex = neuronb.NeuronIndex });
                 }
             }
 

@@ -80,6 +80,14 @@ namespace SpikingNeuronNetwork.Test
         }
 
         [TestMethod]
+        public void ThetaNeuronNetworkBasicRunCompareSecondSpikeTest()
+        {
+            // The neuron fires on input 0 and fires again on input 1, after its first spike.
+            var inputSpikeTimes = new List<Spike> { new Spike { Time = 1.0, NeuronIndex = 0 }, new Spike { Time = 6.0, NeuronIndex = 1 } };
+            SpikeTrainTestHelper(2, 1, 0.9, -1e-3, inputSpikeTimes);
+        }
+
+        [TestMethod]
         public void ThetaNeuronNetworkBasicRunNoOutputSpikesTest()
         {
             var inputSpikeTimes = new List<Spike> { new Spike { Time = 0.01, NeuronIndex = 0 } };
