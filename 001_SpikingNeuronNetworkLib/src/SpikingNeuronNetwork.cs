@@ -225,7 +225,7 @@ namespace SpikingNeuronNetwork.Lib
                     if (outputSpikes.ContainsKey(neuronb.NeuronIndex))
                     {
                         outputSpikes[neuronb.NeuronIndex].OutputSpikes.AddRange(newSpikes);
-                        outputSpikes[neuronb.NeuronIndex].SpikeStats.Add(spikeStats);
+                        if (spikeStats != null) outputSpikes[neuronb.NeuronIndex].SpikeStats.Add(spikeStats);
                     }
                     else
                     {
