@@ -78,6 +78,14 @@ namespace SpikingNeuronNetwork.Test
         }
 
         [TestMethod]
+        public void ThetaNeuronSimultaneousInputsMethodTest()
+        {
+            // Both inputs fall in the same integration step, and both must be applied.
+            var neuron = new ThetaNeuron(new List<double> { 0.4, 0.4 }, -1e-3);
+            TestHelper.CompareNumericalAndEventDrivenSpikeTrains(neuron, new List<Spike> { new Spike { Time = 1.0, NeuronIndex = 0 }, new Spike { Time = 1.0, NeuronIndex = 1 } });
+        }
+
+        [TestMethod]
         public void ThetaNeuronStackedTest()
         {
             // The loop runs up to 1000 freshly constructed neurons and stops at the first one that

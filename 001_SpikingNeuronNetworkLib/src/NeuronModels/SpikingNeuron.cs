@@ -164,10 +164,10 @@ namespace SpikingNeuronNetwork.Lib.NeuronModels
                 // derivative evaluated at the previous state.
                 State.StateVariable = prevState + Timestep * (StateDerivative(prevState));
 
-                // An input spike is applied in the step whose window [Time, Time + Timestep)
-                // contains its time; a queue ordered by time is needed, since only the head spike
+                // Every input spike whose time lies in the step's window [Time, Time + Timestep) is
+                // applied in that step; a queue ordered by time is needed, since only the head spike
                 // is checked.
-                if (!spikesSent && currentInputSpike.Time >= State.Time && currentInputSpike.Time < State.Time + Timestep)
+                while (!spikesSent && currentInputSpike.Time >= State.Time && currentInputSpike.Time < State.Time + Timestep)
                 {
                     var synapse = new Synapse(currentInputSpike.NeuronIndex, NeuronIndex);
                     SpikeStats spikeStats = new SpikeStats();
@@ -239,9 +239,10 @@ namespace SpikingNeuronNetwork.Lib.NeuronModels
                 // Integration continues while time is within MaxNumericalIntegrationIterations,
                 // which is compared with time here, not with a step count.
                 if (State.Time <= tMax) continue;
-                // SpikeGeneration never stops on the time limit, since the phase is drifting up to
-                // a spike; only the spike-count return or the spikesSent break ends it.
-                if (OperatingRegion == OperatingRegion.SpikeGeneration)
+                // SpikeGeneration keeps running past the limit, since the phase is drifting up to a
+                // spike, until an output spike occurs after the current input spike's time.
+                if (OperatingRegion == OperatingRegion.SpikeGeneration &&
+                    (outputSpikes.Count == 0 || currentInputSpike.Time > outputSpikes.Last().Time))
                     continue;
                 // TonicSpiking keeps running past the limit until an output spike occurs after the
                 // current input spike's time; any other region stops here.
