@@ -86,6 +86,15 @@ namespace SpikingNeuronNetwork.Test
         }
 
         [TestMethod]
+        public void ThetaNeuronTonicSeveralPeriodsMethodTest()
+        {
+            // A period of about 31.4 and an input at 110 give spikes at 15.7, 47.1, 78.5 and 110.0
+            // before the input, then one at 141.4.
+            var neuron = new ThetaNeuron(new List<double> { 1e-4 }, 1e-2);
+            TestHelper.CompareNumericalAndEventDrivenSpikeTrains(neuron, new List<Spike> { new Spike { Time = 110, NeuronIndex = 0 } }, 5);
+        }
+
+        [TestMethod]
         public void ThetaNeuronStackedTest()
         {
             // The loop runs up to 1000 freshly constructed neurons and stops at the first one that

@@ -228,7 +228,9 @@ namespace SpikingNeuronNetwork.Lib.NeuronModels
                     }
                 }
 
-                if (State.StateVariable > PostSpikeState && prevState <= PostSpikeState)
+                // Once all inputs are applied, the phase leaving PostSpikeState is moved past the
+                // threshold, so no further output spike follows the last input.
+                if (spikesSent && State.StateVariable > PostSpikeState && prevState <= PostSpikeState)
                 {
                     State.StateVariable = SpikeThreshold - (State.StateVariable + PostSpikeState);
                 }

@@ -360,7 +360,7 @@ namespace SpikingNeuronNetwork.Lib.NeuronModels
                     {
                         // Extra spikes, one period apart, cover the rest of the interval.
                         var maxSpikes = Math.Floor(deltaTime/Period);
-                        for (var i = 2; i < maxSpikes; i++)
+                        for (var i = 1; i < maxSpikes; i++)
                         {
                             eventSpikes.Add(new Spike { NeuronIndex = NeuronIndex, Time = eventSpikes.Last().Time + Period });
                         }
