@@ -374,6 +374,13 @@ namespace SpikingNeuronNetwork.Test
 
             Assert.AreEqual(numerical.OutputSpikeTimeToInputSpikeTimeDerivative, analytical.OutputSpikeTimeToInputSpikeTimeDerivative, 1e-3);
             Assert.AreEqual(numerical.OutputSpikeTimeToWeightDerivative, analytical.OutputSpikeTimeToWeightDerivative, 1e-3);
+
+            // An input after the output spike leaves the derivatives of that spike unchanged.
+            thetaNeuronNetwork.ResetNetwork();
+            firingHistory = thetaNeuronNetwork.RunSpikingNeuronNetwork(new List<Spike> { new Spike { Time = 1.0, NeuronIndex = 0 }, new Spike { Time = 60.0, NeuronIndex = 0 } })[1];
+            NeuronDerivativeParameters withLateInput = thetaNeuronNetwork.CalculateOutputSpikeTimeDerivatives(firingHistory).Values.Single();
+            Assert.AreEqual(analytical.OutputSpikeTimeToInputSpikeTimeDerivative, withLateInput.OutputSpikeTimeToInputSpikeTimeDerivative, 1e-6);
+            Assert.AreEqual(analytical.OutputSpikeTimeToWeightDerivative, withLateInput.OutputSpikeTimeToWeightDerivative, 1e-6);
         }
 
         /// <summary>

@@ -310,7 +310,7 @@ namespace SpikingNeuronNetwork.Lib.NeuronModels
             var postSpikeDers = CalculatePostSpikeDerivatives(neuronFiringHistory);
 
             var index = 0;
-            foreach (var spikeStat in neuronFiringHistory.SpikeStats)
+            foreach (var spikeStat in neuronFiringHistory.SpikeStats.Take(effectiveNumSpikeStats))
             {
                 var derivativeSum = 1d;
                 // Chain rule: multiply the post-spike derivatives from this input up to the last
