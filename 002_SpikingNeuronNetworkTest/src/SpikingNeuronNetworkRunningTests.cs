@@ -119,6 +119,16 @@ namespace SpikingNeuronNetwork.Test
         }
 
         [TestMethod]
+        public void ThetaNeuronNetworkCloneLeavesOriginalTest()
+        {
+            var inputSpikeTimes = new List<Spike> { new Spike { Time = 1.0, NeuronIndex = 0 } };
+            var snn = new Lib.SpikingNeuronNetwork(1, 1, typeof(ThetaNeuron), 0.5, new Dictionary<string, string> { { "Io", (-1e-3).ToString(CultureInfo.InvariantCulture) }, { "Method", "EventDriven" } });
+            // Running the clone must not move the original network's neurons past the input.
+            snn.Clone().RunSpikingNeuronNetwork(inputSpikeTimes);
+            Assert.AreEqual(1, snn.RunSpikingNeuronNetwork(inputSpikeTimes)[1].OutputSpikes.Count);
+        }
+
+        [TestMethod]
         public void SpikePriorityQueueRemoveOnlyMatchingSpikeTest()
         {
             // A spike of neuron 1 at a time that holds only spikes of other neurons is not there to

@@ -137,12 +137,12 @@ namespace SpikingNeuronNetwork.Lib.NeuronModels
 
         public override ISpikingNeuron Clone()
         {
-            // The clone shares the State object with the original instead of copying it.
+            // The clone gets its own copy of the State, so running it leaves the original unchanged.
             return new ThetaNeuron(Weights.Select(x => x.Value).ToList(), DefaultIo)
             {
                 NeuronIndex = NeuronIndex,
                 NeuronNetwork = null,
-                State = State,
+                State = new NeuronState { StateVariable = State.StateVariable, Time = State.Time },
                 Method = Method,
                 Io = Io,
                 Verbose = Verbose
