@@ -113,10 +113,9 @@ namespace SpikingNeuronNetwork.Test
 
                 Console.WriteLine("A second neuron is simulated in connection to the output of the previous neuron");
                 var neuron2 = new ThetaNeuron(1, 1e6, -1e-3);
-                // Each output spike gets its own input index j, while neuron2 has only one input.
-                // Spikes with j of 1 or more have no input there and are dropped.
-                var inputSpikes = numericalSpikes.Select((t, j) => new Spike { Time = t.Time, NeuronIndex = j })
-                    .Where(x => x.NeuronIndex < neuron2.NumInputs).ToList();
+                // Every output spike goes to neuron2's single input 0.
+                var inputSpikes = numericalSpikes.Select((t, j) => new Spike { Time = t.Time, NeuronIndex = 0 })
+                    .ToList();
 
                 var neuron2NumericalSpikes = neuron2.RunThetaNeuron(inputSpikes).ToList();
 

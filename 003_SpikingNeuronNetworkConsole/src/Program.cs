@@ -20,7 +20,7 @@ namespace SpikingNeuronNetwork.Console
 			// Create a set of input spikes
 			var inputSpikeTimes = new List<Spike>{
 				new Spike(){Time=2, NeuronIndex=0},
-				new Spike(){Time=1, NeuronIndex=2},
+				new Spike(){Time=1, NeuronIndex=1},
 				new Spike(){Time=1.5, NeuronIndex=2},
 				new Spike(){Time=4, NeuronIndex=3}
 			};
@@ -76,10 +76,10 @@ namespace SpikingNeuronNetwork.Console
             {
                 System.Console.WriteLine("A second neuron is simulated in connection to the output of the previous neuron");
                 
-                // Input the output of the previous neuron as input to this one, indexed by spike order but with the
-                // same spike times.
+                // Input the output of the previous neuron as input to this one, all on its single input 0 and
+                // with the same spike times.
                 var inputIntoSecondSpikes = outputSpikesManual.Select((t, j) => new Spike() 
-                    { Time = t.Time, NeuronIndex = j }).ToList();
+                    { Time = t.Time, NeuronIndex = 0 }).ToList();
 
                 // Initialize the second neuron with 1 input, a very long time-constant (sudden propagation), and a
                 // reset potential of -1mV.
