@@ -114,7 +114,7 @@ namespace SpikingNeuronNetwork.Test
                 Console.WriteLine("A second neuron is simulated in connection to the output of the previous neuron");
                 var neuron2 = new ThetaNeuron(1, 1e6, -1e-3);
                 // Every output spike goes to neuron2's single input 0.
-                var inputSpikes = numericalSpikes.Select((t, j) => new Spike { Time = t.Time, NeuronIndex = 0 })
+                var inputSpikes = numericalSpikes.Select(t => new Spike { Time = t.Time, NeuronIndex = 0 })
                     .ToList();
 
                 var neuron2NumericalSpikes = neuron2.RunThetaNeuron(inputSpikes).ToList();

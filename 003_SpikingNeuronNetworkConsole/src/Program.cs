@@ -78,7 +78,7 @@ namespace SpikingNeuronNetwork.Console
                 
                 // Input the output of the previous neuron as input to this one, all on its single input 0 and
                 // with the same spike times.
-                var inputIntoSecondSpikes = outputSpikesManual.Select((t, j) => new Spike() 
+                var inputIntoSecondSpikes = outputSpikesManual.Select(t => new Spike() 
                     { Time = t.Time, NeuronIndex = 0 }).ToList();
 
                 // Initialize the second neuron with 1 input, a very long time-constant (sudden propagation), and a
