@@ -168,7 +168,7 @@ namespace SpikingNeuronNetwork.Lib.NeuronModels
             return builderTheta.ToString();
         }
 
-        public override List<Spike> RunThetaNeuron(List<Spike> inputSpikes, int maxNumOutputSpikes = 5)
+        public override List<Spike> RunThetaNeuron(List<Spike> inputSpikes, int maxNumOutputSpikes = MaxNumOutputSpikes)
         {
             // Input spikes earlier than the neuron's current time are dropped.
             SpikeQueue = SpikePriorityQueue.CreateSpikeQueue(inputSpikes, State.Time);
@@ -193,10 +193,10 @@ namespace SpikingNeuronNetwork.Lib.NeuronModels
                     while (SpikeQueue.Count > 0)
                     {
                         SpikeStats stat;
-                        var s2 = ProcessSpike(SpikeQueue.Dequeue(), out stat);
-                        if (s2 != null)
+                        var newSpikes = ProcessSpike(SpikeQueue.Dequeue(), out stat);
+                        if (newSpikes != null)
                         {
-                            outSpikes.AddRange(s2);
+                            outSpikes.AddRange(newSpikes);
                         }
 
                         // Output may stop early and hold more than maxNumOutputSpikes, because a
@@ -237,20 +237,20 @@ namespace SpikingNeuronNetwork.Lib.NeuronModels
         public override List<double> CalculatePostSpikeDerivatives(NeuronFiringHistory neuronFiringHistory)
         {
             var derivatives = new List<double>();
-            SpikeStats currentStat = null;
+            SpikeStats previousStat = null;
 
             foreach (var spikeStat in neuronFiringHistory.SpikeStats)
             {
-                if (currentStat == null)
+                if (previousStat == null)
                 {
-                    currentStat = spikeStat;
+                    previousStat = spikeStat;
                     continue;
                 }
                 // Each entry relates the post-spike phase of one input to that of the previous
                 // input, through the change in drift across the jump. The list has one entry fewer
                 // than SpikeStats.
-                derivatives.Add((1+Math.Cos(spikeStat.PostSpikeState.StateVariable))*(Math.Pow(Math.Tan(spikeStat.PreSpikeState.StateVariable/2), 2) + Alpha*Io)/StateDerivative(currentStat.PostSpikeState.StateVariable));
-                currentStat = spikeStat;
+                derivatives.Add((1+Math.Cos(spikeStat.PostSpikeState.StateVariable))*(Math.Pow(Math.Tan(spikeStat.PreSpikeState.StateVariable/2), 2) + Alpha*Io)/StateDerivative(previousStat.PostSpikeState.StateVariable));
+                previousStat = spikeStat;
             }
 
             return derivatives;
@@ -259,17 +259,17 @@ namespace SpikingNeuronNetwork.Lib.NeuronModels
         public override Dictionary<Synapse, NeuronDerivativeParameters> CalculateOutputSpikeTimeDerivatives(NeuronFiringHistory neuronFiringHistory)
         {
 
-            var effectiveFinalSpikeStateData = double.NaN;
-            var effectiveFinalSpikeStateRawData = double.NaN;
-            var effectiveWeightData = double.NaN;
+            var effectivePreSpikePhase = double.NaN;
+            var effectivePostSpikePhase = double.NaN;
+            var effectiveWeight = double.NaN;
             var effectiveNumSpikeStats = 0;
             var allSynapses = Weights.Select(x => x.Key).ToList();
-            var dputDinToDoutTOut = allSynapses.ToDictionary(synapse => synapse, synapse => new NeuronDerivativeParameters {OutputSpikeTimeToInputSpikeTimeDerivative = 0, OutputSpikeTimeToWeightDerivative = 0});
+            var results = allSynapses.ToDictionary(synapse => synapse, synapse => new NeuronDerivativeParameters {OutputSpikeTimeToInputSpikeTimeDerivative = 0, OutputSpikeTimeToWeightDerivative = 0});
 
 
             if (neuronFiringHistory.OutputSpikes.Count == 0)
             {
-                return dputDinToDoutTOut;
+                return results;
             }
 
             var actualFiringTime = neuronFiringHistory.OutputSpikes.First().Time;
@@ -277,9 +277,9 @@ namespace SpikingNeuronNetwork.Lib.NeuronModels
             // Only inputs that arrive before the first output spike affect its timing.
             foreach (var spikeStat in neuronFiringHistory.SpikeStats.TakeWhile(spikeStat => spikeStat.PreSpikeState.Time < actualFiringTime))
             {
-                effectiveFinalSpikeStateData = spikeStat.PreSpikeState.StateVariable;
-                effectiveFinalSpikeStateRawData = spikeStat.PostSpikeState.StateVariable;
-                effectiveWeightData = spikeStat.Weight;
+                effectivePreSpikePhase = spikeStat.PreSpikeState.StateVariable;
+                effectivePostSpikePhase = spikeStat.PostSpikeState.StateVariable;
+                effectiveWeight = spikeStat.Weight;
                 effectiveNumSpikeStats++;
             }
 
@@ -288,7 +288,7 @@ namespace SpikingNeuronNetwork.Lib.NeuronModels
 
             if (effectiveNumSpikeStats == 0)
             {
-                return dputDinToDoutTOut;    
+                return results;    
             }
 
             
@@ -296,17 +296,17 @@ namespace SpikingNeuronNetwork.Lib.NeuronModels
             // post-spike derivatives.
             if (neuronFiringHistory.SpikeStats.Count == 1)
             {
-                var term1 = Math.Pow(Math.Tan(effectiveFinalSpikeStateData / 2), 2) + Alpha * Io;
-                var term2 = Math.Pow(Alpha * effectiveWeightData, 2) + 2 * Alpha * effectiveWeightData * Math.Tan(effectiveFinalSpikeStateData / 2);
-                dputDinToDoutTOut[neuronFiringHistory.SpikeStats.First().Synapse] = new NeuronDerivativeParameters
+                var term1 = Math.Pow(Math.Tan(effectivePreSpikePhase / 2), 2) + Alpha * Io;
+                var term2 = Math.Pow(Alpha * effectiveWeight, 2) + 2 * Alpha * effectiveWeight * Math.Tan(effectivePreSpikePhase / 2);
+                results[neuronFiringHistory.SpikeStats.First().Synapse] = new NeuronDerivativeParameters
                 {
                     OutputSpikeTimeToInputSpikeTimeDerivative = term2 / (term1 + term2)
-                    , OutputSpikeTimeToWeightDerivative = -Alpha / (Math.Pow(Math.Tan(effectiveFinalSpikeStateRawData / 2), 2) + Alpha * Io)
+                    , OutputSpikeTimeToWeightDerivative = -Alpha / (Math.Pow(Math.Tan(effectivePostSpikePhase / 2), 2) + Alpha * Io)
                 };
-                return dputDinToDoutTOut;
+                return results;
             }
             
-            var divisor = StateDerivative(effectiveFinalSpikeStateRawData);
+            var divisor = StateDerivative(effectivePostSpikePhase);
             var postSpikeDers = CalculatePostSpikeDerivatives(neuronFiringHistory);
 
             var index = 0;
@@ -321,7 +321,7 @@ namespace SpikingNeuronNetwork.Lib.NeuronModels
                 }
                 var term1 = -spikeStat.Weight*(Alpha*spikeStat.Weight + 2*Math.Tan(spikeStat.PreSpikeState.StateVariable/2));
                 var term2 = -Alpha * (1 + Math.Cos(spikeStat.PostSpikeState.StateVariable)) / divisor * derivativeSum;
-                dputDinToDoutTOut[spikeStat.Synapse] = new NeuronDerivativeParameters
+                results[spikeStat.Synapse] = new NeuronDerivativeParameters
                 {
                     OutputSpikeTimeToWeightDerivative = term2 //wrt weight
                     , OutputSpikeTimeToInputSpikeTimeDerivative = term1*term2
@@ -330,7 +330,7 @@ namespace SpikingNeuronNetwork.Lib.NeuronModels
                 index++;
             }
 
-            return dputDinToDoutTOut;
+            return results;
         }
 
         public override IEnumerable<Spike> UpdateStateVariableOnSpike(double weight)
@@ -345,7 +345,6 @@ namespace SpikingNeuronNetwork.Lib.NeuronModels
         {
             var eventSpikes = new List<Spike>();
             var deltaTime = newTime - State.Time;
-            var state = State;
             var c2 = GetC2(deltaTime);
 
             if (Io > 0)
@@ -353,7 +352,7 @@ namespace SpikingNeuronNetwork.Lib.NeuronModels
                 var x = 2 * Math.Atan(c2);
                 // If the new phase wrapped below the old one, or more than one period passed, the
                 // neuron fired in between.
-                if (x < state.StateVariable || deltaTime > Period)
+                if (x < State.StateVariable || deltaTime > Period)
                 {
                     eventSpikes.Add(new Spike { NeuronIndex = NeuronIndex, Time = NextSpikeTime});
                     if (deltaTime > Period)
