@@ -170,7 +170,7 @@ namespace SpikingNeuronNetwork.Lib.NeuronModels
                 while (!spikesSent && currentInputSpike.Time >= State.Time && currentInputSpike.Time < State.Time + Timestep)
                 {
                     var synapse = new Synapse(currentInputSpike.NeuronIndex, NeuronIndex);
-                    SpikeStats spikeStats = new SpikeStats();
+                    SpikeStats spikeStats;
                     try
                     {
                         spikeStats = new SpikeStats()
@@ -259,7 +259,7 @@ namespace SpikingNeuronNetwork.Lib.NeuronModels
         public List<double> CalculatePostSpikeDerivativesNumerical(NeuronFiringHistory neuronFiringHistory)
         {
             var results = new List<double>();
-            SpikeStats firstSpikeStats = null;
+            SpikeStats previousSpikeStats = null;
             // resetState holds the same NeuronState object; the loop assigns new objects to State,
             // so the saved one is restored intact.
             var resetState = State;
@@ -267,22 +267,22 @@ namespace SpikingNeuronNetwork.Lib.NeuronModels
             {
                 // Each derivative relates a spike to the one before it, so the first SpikeStats
                 // only seeds the pair and adds no result.
-                if (firstSpikeStats == null)
+                if (previousSpikeStats == null)
                 {
-                    firstSpikeStats = spikeStat;
+                    previousSpikeStats = spikeStat;
                     continue;
                 }
 
                 var spike = new Spike() { NeuronIndex = spikeStat.Synapse.InputNeuronIndex, Time = spikeStat.PreSpikeState.Time };
 
-                State = new NeuronState() { StateVariable = firstSpikeStats.PostSpikeState.StateVariable, Time = firstSpikeStats.PostSpikeState.Time };
+                State = new NeuronState() { StateVariable = previousSpikeStats.PostSpikeState.StateVariable, Time = previousSpikeStats.PostSpikeState.Time };
                 // Central difference over the previous post-spike state: runs at -0.001 and
                 // +0.001, then divides the change in post-spike state by 0.002.
                 State.StateVariable -= 0.001;
                 SpikeStats spikeStats1;
                 ProcessSpike(spike, out spikeStats1);
 
-                State = new NeuronState() { StateVariable = firstSpikeStats.PostSpikeState.StateVariable, Time = firstSpikeStats.PostSpikeState.Time };
+                State = new NeuronState() { StateVariable = previousSpikeStats.PostSpikeState.StateVariable, Time = previousSpikeStats.PostSpikeState.Time };
                 State.StateVariable += 0.001;
                 SpikeStats spikeStats2;
                 ProcessSpike(spike, out spikeStats2);
@@ -290,7 +290,7 @@ namespace SpikingNeuronNetwork.Lib.NeuronModels
                 // Results hold one value per consecutive pair, i.e. one fewer than the number of
                 // SpikeStats.
                 results.Add((spikeStats2.PostSpikeState.StateVariable - spikeStats1.PostSpikeState.StateVariable) / (0.001 * 2));
-                firstSpikeStats = spikeStat;
+                previousSpikeStats = spikeStat;
             }
             State = resetState;
             return results;
@@ -331,29 +331,29 @@ namespace SpikingNeuronNetwork.Lib.NeuronModels
                 ResetState();
                 // Each run restarts from the initial state so the perturbed runs differ only in
                 // the weight; .First() throws if a perturbed run emits no output spike.
-                var beforeOutputSpikeTime = RunThetaNeuron(inputSpikes).First().Time;
+                var reducedWeightOutputSpikeTime = RunThetaNeuron(inputSpikes).First().Time;
 
                 SetSynapticWeight(spikeStat.Synapse, originalSynapticWeight + perturbation);
                 ResetState();
-                var afterReducingSynapticWeightOutputSpikeTime = RunThetaNeuron(inputSpikes).First().Time;
+                var increasedWeightOutputSpikeTime = RunThetaNeuron(inputSpikes).First().Time;
 
                 SetSynapticWeight(spikeStat.Synapse, originalSynapticWeight);
                 // Central difference with step 1e-5: the output time difference divided by 2e-5.
-                var outputSpikeTimeToWeightDerivative = (afterReducingSynapticWeightOutputSpikeTime - beforeOutputSpikeTime) / (perturbation * 2);
+                var outputSpikeTimeToWeightDerivative = (increasedWeightOutputSpikeTime - reducedWeightOutputSpikeTime) / (perturbation * 2);
 
 
                 // The Spike in inputSpikes is changed in place and moved back afterwards, so later
                 // iterations see the original times.
-                var spikeStatTemp = inputSpikes.First(x => x.NeuronIndex == spikeStat.Synapse.InputNeuronIndex);
-                spikeStatTemp.Time -= perturbation;
+                var perturbedInputSpike = inputSpikes.First(x => x.NeuronIndex == spikeStat.Synapse.InputNeuronIndex);
+                perturbedInputSpike.Time -= perturbation;
                 ResetState();
                 var earlierInputOutputSpikeTime = RunThetaNeuron(inputSpikes).First().Time;
-                spikeStatTemp.Time += perturbation * 2;
+                perturbedInputSpike.Time += perturbation * 2;
                 ResetState();
                 var laterInputOutputSpikeTime = RunThetaNeuron(inputSpikes).First().Time;
                 var outputSpikeTimeToInputSpikeTimeDerivative = (laterInputOutputSpikeTime - earlierInputOutputSpikeTime) / (perturbation * 2);
                 // After -1e-5 and +2e-5, this -1e-5 returns the input time to its original value.
-                spikeStatTemp.Time -= perturbation;
+                perturbedInputSpike.Time -= perturbation;
 
                 var parameter = new NeuronDerivativeParameters()
                 {
@@ -412,11 +412,11 @@ namespace SpikingNeuronNetwork.Lib.NeuronModels
                 Weight = Weights.First(x => x.Key.InputNeuronIndex == spike.NeuronIndex).Value,
                 Synapse = new Synapse(spike.NeuronIndex, NeuronIndex)
             };
-            var spk = UpdateStateVariableOnSpike(spikeStats.Weight).ToList();
+            var weightJumpSpikes = UpdateStateVariableOnSpike(spikeStats.Weight).ToList();
             // directSpike shows that the weight jump itself caused output, not the advance up to
             // the input time.
-            var directSpike = (spk.Count > 0);
-            spikes.AddRange(spk);
+            var directSpike = (weightJumpSpikes.Count > 0);
+            spikes.AddRange(weightJumpSpikes);
 
             spikeStats.PostSpikeState = new NeuronState() { StateVariable = State.StateVariable, Time = State.Time };
 
