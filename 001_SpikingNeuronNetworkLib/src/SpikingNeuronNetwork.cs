@@ -149,8 +149,7 @@ namespace SpikingNeuronNetwork.Lib
 
         public List<double> CalculatePostSpikeDerivatives(NeuronFiringHistory neuronFiringHistory)
         {
-            var restDerivs = _neurons[neuronFiringHistory.NeuronIndex].CalculatePostSpikeDerivatives(neuronFiringHistory);
-            return restDerivs;
+            return _neurons[neuronFiringHistory.NeuronIndex].CalculatePostSpikeDerivatives(neuronFiringHistory);
         }
 
         public List<double> CalculatePostSpikeDerivativeNumerical(NeuronFiringHistory neuronFiringHistory)
@@ -215,23 +214,23 @@ namespace SpikingNeuronNetwork.Lib
                 //Get output neurons
                 var outputNeurons = GetNeuronsOutputNeurons(currentSpike.NeuronIndex);
 
-                foreach (var neuronb in outputNeurons)
+                foreach (var outputNeuron in outputNeurons)
                 {
                     // The neuron's previous queued spike is captured before ProcessSpike changes
                     // NextSpikeTime, since Update needs the old entry to replace it.
-                    var oldSpike = new Spike { Time = neuronb.NextSpikeTime, NeuronIndex = neuronb.NeuronIndex };
+                    var oldSpike = new Spike { Time = outputNeuron.NextSpikeTime, NeuronIndex = outputNeuron.NeuronIndex };
                     SpikeStats spikeStats;
-                    var newSpikes = neuronb.ProcessSpike(currentSpike, out spikeStats);
-                    if (outputSpikes.ContainsKey(neuronb.NeuronIndex))
+                    var newSpikes = outputNeuron.ProcessSpike(currentSpike, out spikeStats);
+                    if (outputSpikes.ContainsKey(outputNeuron.NeuronIndex))
                     {
-                        outputSpikes[neuronb.NeuronIndex].OutputSpikes.AddRange(newSpikes);
-                        if (spikeStats != null) outputSpikes[neuronb.NeuronIndex].SpikeStats.Add(spikeStats);
+                        outputSpikes[outputNeuron.NeuronIndex].OutputSpikes.AddRange(newSpikes);
+                        if (spikeStats != null) outputSpikes[outputNeuron.NeuronIndex].SpikeStats.Add(spikeStats);
                     }
                     else
                     {
-                        outputSpikes.Add(neuronb.NeuronIndex, new NeuronFiringHistory
+                        outputSpikes.Add(outputNeuron.NeuronIndex, new NeuronFiringHistory
                         {
-                            NeuronIndex = neuronb.NeuronIndex,
+                            NeuronIndex = outputNeuron.NeuronIndex,
                             OutputSpikes = new List<Spike>(newSpikes),
                             SpikeStats = spikeStats == null ? new SortedSet<SpikeStats>() : new SortedSet<SpikeStats>{spikeStats}
                         });
@@ -239,8 +238,8 @@ namespace SpikingNeuronNetwork.Lib
                  
                     //Updated queue with neuron's new spike; a neuron that has fired has no old spike
                     //left in the queue, so its new spike is added
-                    if (!spikeQueue.Update(oldSpike, neuronb.NextSpikeTime) && !double.IsInfinity(neuronb.NextSpikeTime))
-                        spikeQueue.Add(new Spike { Time = neuronb.NextSpikeTime, NeuronIndex = neuronb.NeuronIndex });
+                    if (!spikeQueue.Update(oldSpike, outputNeuron.NextSpikeTime) && !double.IsInfinity(outputNeuron.NextSpikeTime))
+                        spikeQueue.Add(new Spike { Time = outputNeuron.NextSpikeTime, NeuronIndex = outputNeuron.NeuronIndex });
                 }
             }
 
@@ -258,8 +257,7 @@ namespace SpikingNeuronNetwork.Lib
         public List<Synapse> GetNeuronsInputSynapses(int neuronIndex)
         {
             // Input synapses come from the neuron's own Weights, not from the matrix directly.
-            var synapseList = _neurons[neuronIndex].Weights.Select(x => x.Key).ToList();
-            return synapseList;
+            return _neurons[neuronIndex].Weights.Select(x => x.Key).ToList();
         }
 
         public List<Synapse> GetNeuronsOutputSynapses(int neuronIndex)
@@ -267,8 +265,7 @@ namespace SpikingNeuronNetwork.Lib
             var row = _weightMatrix.GetRow(neuronIndex);
             // Any nonzero entry in the row is an outgoing synapse.
             var columnIndices = row.FindAllIndexOfNot(0);
-            var synapsesList = columnIndices.Select(outputNeuronIndex => new Synapse(neuronIndex, outputNeuronIndex)).ToList();
-            return synapsesList;
+            return columnIndices.Select(outputNeuronIndex => new Synapse(neuronIndex, outputNeuronIndex)).ToList();
         }
 
         public List<int> GetNeuronIndicesByLayer(int layerIndex)
@@ -353,11 +350,11 @@ namespace SpikingNeuronNetwork.Lib
             }
 
             // Neuron keys start at numInputs so they match the weight matrix indices.
-            foreach (var count in Enumerable.Range(numInputs, numNeurons))
+            foreach (var neuronIndex in Enumerable.Range(numInputs, numNeurons))
             {
-                _neurons.Add(count, (SpikingNeuron) neuronConstructor.Invoke(new object[]{}));
-                _neurons[count].NeuronNetwork = this;
-                _neurons[count].NeuronIndex = count;
+                _neurons.Add(neuronIndex, (SpikingNeuron) neuronConstructor.Invoke(new object[]{}));
+                _neurons[neuronIndex].NeuronNetwork = this;
+                _neurons[neuronIndex].NeuronIndex = neuronIndex;
                 var neuronPropertyInfos = neuronType.GetProperties();
                 // Properties named in neuronProperties are set by string conversion; unknown or
                 // read-only names are skipped, while unparsable values throw.
@@ -375,12 +372,12 @@ namespace SpikingNeuronNetwork.Lib
                     {
                         propValue= Convert.ChangeType(neuronProperty.Value, propType);
                     }
-                    propertyInfo.SetValue(_neurons[count], propValue);
+                    propertyInfo.SetValue(_neurons[neuronIndex], propValue);
 
                 }
 
                 // State is reset last so it reflects the properties just applied.
-                _neurons[count].ResetState();
+                _neurons[neuronIndex].ResetState();
             }
         }
     }
