@@ -65,8 +65,7 @@ namespace SpikingNeuronNetwork.Lib.Training
             // Sets the error calculator's method to match the derivatives used, so later calls
             // also use this mode.
             TrainingStats.ErrorCalculator.SimulationMethod = SimulationMethod.EventDriven;
-            ErrorDerivativeParameters errorDerivativeParameters = CalculateErrorDerivativeHelper(neuronFiringHistories, desiredOutputSpikeTimes, neuronDerivativeParameters);
-            return errorDerivativeParameters;
+            return CalculateErrorDerivativeHelper(neuronFiringHistories, desiredOutputSpikeTimes, neuronDerivativeParameters);
         }
 
         public ErrorDerivativeParameters CalculateErrorDerivativeNumerical(
@@ -79,8 +78,7 @@ namespace SpikingNeuronNetwork.Lib.Training
                 neuronDerivativeParameters = neuronDerivativeParameters.Concat(TrainingStats.CurrentNetwork.CalculateOutputSpikeTimeDerivativesNumerical(neuronFiringHistory)).ToDictionary(x => x.Key, x => x.Value);
 
             TrainingStats.ErrorCalculator.SimulationMethod = SimulationMethod.Numerical;
-            ErrorDerivativeParameters errorDerivativeParameters = CalculateErrorDerivativeHelper(neuronFiringHistories, desiredOutputSpikeTimes, neuronDerivativeParameters);
-            return errorDerivativeParameters;
+            return CalculateErrorDerivativeHelper(neuronFiringHistories, desiredOutputSpikeTimes, neuronDerivativeParameters);
         }
 
         /// <summary>
