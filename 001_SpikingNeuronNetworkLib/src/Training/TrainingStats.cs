@@ -23,7 +23,7 @@ namespace SpikingNeuronNetwork.Lib.Training
         /// </summary>
         public TrainingMethod TrainingMethod { get; set; }
 
-        // <summary>
+        /// <summary>
         /// Training Algorithm (SteepestDescent, RProp, or QuickProp)
         /// </summary>
         public ITrainingAlgorithm TrainingAlgorithm { get; set; }
