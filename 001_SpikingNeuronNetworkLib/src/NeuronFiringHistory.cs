@@ -6,32 +6,32 @@ namespace SpikingNeuronNetwork.Lib
     public class NeuronFiringHistory
     {
 
-        private int neuron_index;
+        private int _neuronIndex;
 
-        private SortedSet<SpikeStats> spike_stats;
+        private SortedSet<SpikeStats> _spikeStats;
 
-        private List<Spike> output_spikes;
+        private List<Spike> _outputSpikes;
 
         public int NeuronIndex
         {
             get
             {
-                return neuron_index;
+                return _neuronIndex;
             }
             set
             {
-                this.neuron_index = value;
+                _neuronIndex = value;
             }
         }
 
         public SortedSet<SpikeStats> SpikeStats {
             get
             {
-                return spike_stats;
+                return _spikeStats;
             }
             set
             {
-                this.spike_stats = value;
+                _spikeStats = value;
             }
 
         }
@@ -56,13 +56,13 @@ namespace SpikingNeuronNetwork.Lib
             {
                 // Sorting makes this the latest output spike, whatever the list order; -1 if there
                 // are none.
-                double output_spike_time = this.OutputSpikes != null && this.OutputSpikes.Count > 0 ? this.OutputSpikes.OrderBy(x => x.Time).Last().Time : -1;
+                double outputSpikeTime = this.OutputSpikes != null && this.OutputSpikes.Count > 0 ? this.OutputSpikes.OrderBy(x => x.Time).Last().Time : -1;
 
                 // Takes the later of the last stat's post-spike time and the latest output spike,
                 // e.g. 12.0 and 15.5 give 15.5. Without stats it is -1, even when output spikes
                 // exist.
                 if (this.SpikeStats != null && this.SpikeStats.Count > 0)
-                    return this.SpikeStats.Last().PostSpikeState.Time > output_spike_time ? this.SpikeStats.Last().PostSpikeState.Time : output_spike_time;
+                    return this.SpikeStats.Last().PostSpikeState.Time > outputSpikeTime ? this.SpikeStats.Last().PostSpikeState.Time : outputSpikeTime;
                 else
                     return -1;
             }
@@ -72,11 +72,11 @@ namespace SpikingNeuronNetwork.Lib
         {
             get
             {
-                return output_spikes;
+                return _outputSpikes;
             }
             set
             {
-                this.output_spikes = value;
+                _outputSpikes = value;
             }
         }
 

@@ -6,19 +6,19 @@ namespace SpikingNeuronNetwork.Lib.Training
     /// </summary>
     public class NeuronDerivativeParameters
     {
-        private double output_spike_time_to_input_spike_time_derivative;
+        private double _outputSpikeTimeToInputSpikeTimeDerivative;
 
-        private double output_spike_time_to_weight_derivative;
+        private double _outputSpikeTimeToWeightDerivative;
 
         public double OutputSpikeTimeToInputSpikeTimeDerivative {
-            get { return output_spike_time_to_input_spike_time_derivative; }
-            set { this.output_spike_time_to_input_spike_time_derivative = value; }
+            get { return _outputSpikeTimeToInputSpikeTimeDerivative; }
+            set { _outputSpikeTimeToInputSpikeTimeDerivative = value; }
         }
 
 
         public double OutputSpikeTimeToWeightDerivative {
-            get { return output_spike_time_to_weight_derivative; }
-            set { this.output_spike_time_to_weight_derivative = value; }
+            get { return _outputSpikeTimeToWeightDerivative; }
+            set { _outputSpikeTimeToWeightDerivative = value; }
         }
     }
 }
