@@ -34,9 +34,9 @@ namespace SpikingNeuronNetwork.Lib
         {
             if (obj == null) return 1;
 
-            var otherSpike = obj as SpikeStats;
-            if (otherSpike != null)
-                return PreSpikeState.Time.CompareTo(otherSpike.PreSpikeState.Time);
+            var otherSpikeStats = obj as SpikeStats;
+            if (otherSpikeStats != null)
+                return PreSpikeState.Time.CompareTo(otherSpikeStats.PreSpikeState.Time);
             else
                 throw new ArgumentException("Object is not a SpikeStats");
         }
