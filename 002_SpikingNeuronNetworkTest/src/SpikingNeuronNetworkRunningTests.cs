@@ -182,7 +182,7 @@ namespace SpikingNeuronNetwork.Test
             List<Spike> actualSpikeTrain = neuronFiringHistory[outputNeuronIndex].OutputSpikes;
 
             // Run same stand-alone by itself and compare
-            var standAloneNeuron = (ThetaNeuron)thetaNeuronNetwork.GetStandAloneNeuron(outputNeuronIndex);
+            var standAloneNeuron = thetaNeuronNetwork.GetStandAloneNeuron(outputNeuronIndex);
             // The stand-alone neuron is switched to event-driven simulation to match the "Method"
             // setting given to the network, so both runs use the same simulation method.
             standAloneNeuron.Method = SimulationMethod.EventDriven;

@@ -32,10 +32,9 @@ namespace SpikingNeuronNetwork.Test
             }
             else
             {
-                double output = 0;
                 // The mean squared error is taken over spike times only. For example, times 1.0
                 // and 2.0 against 1.1 and 1.9 give (0.01 + 0.01) / 2 = 0.01.
-                output = spikeTrain1.Select((t, j) => Math.Pow(t.Time - spikeTrain2[j].Time, 2)).Sum();
+                double output = spikeTrain1.Select((t, j) => Math.Pow(t.Time - spikeTrain2[j].Time, 2)).Sum();
                 output /= spikeTrain1.Count;
                 Assert.IsTrue(output < threshold,
                     "Output Spike Mean-Squared Error Between The Two Spike Trains is greater than " + threshold);

@@ -105,16 +105,15 @@ namespace SpikingNeuronNetwork.Test
                 Console.WriteLine(neuron);
 
                 neuron.Method = SimulationMethod.EventDriven;
-                // This runs event-driven despite the variable name, and it uses the default
-                // maximum output count.
-                var numericalSpikes = neuron.RunThetaNeuron(InputSpikeTimes).ToList();
-                if (numericalSpikes.Count <= 0)
+                // It uses the default maximum output count.
+                var eventDrivenSpikes = neuron.RunThetaNeuron(InputSpikeTimes).ToList();
+                if (eventDrivenSpikes.Count <= 0)
                     break;
 
                 Console.WriteLine("A second neuron is simulated in connection to the output of the previous neuron");
                 var neuron2 = new ThetaNeuron(1, 1e6, -1e-3);
                 // Every output spike goes to neuron2's single input 0.
-                var inputSpikes = numericalSpikes.Select(t => new Spike { Time = t.Time, NeuronIndex = 0 })
+                var inputSpikes = eventDrivenSpikes.Select(t => new Spike { Time = t.Time, NeuronIndex = 0 })
                     .ToList();
 
                 var neuron2NumericalSpikes = neuron2.RunThetaNeuron(inputSpikes).ToList();
@@ -123,7 +122,7 @@ namespace SpikingNeuronNetwork.Test
                 if (0 < neuron2NumericalSpikes.Count)
                 {
                     // output spikes of the first neuron should occur before those of the second
-                    Assert.IsTrue(numericalSpikes.First().Time < neuron2NumericalSpikes.First().Time);
+                    Assert.IsTrue(eventDrivenSpikes.First().Time < neuron2NumericalSpikes.First().Time);
                 }
             }
         }
