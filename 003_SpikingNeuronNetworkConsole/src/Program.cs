@@ -58,11 +58,10 @@ namespace SpikingNeuronNetwork.Console
 			else
 			{
 				// Calculate the Mean-Squared Error between output spikes
-				var meanSquaredError = 0.0;
 				// Spikes are paired by position, which is valid here because both lists have the
 				// same count. For example, times (1.2, 1.5) against (1.3, 1.5) give squared
 				// differences 0.01 + 0, which divided by 2 is 0.005.
-				meanSquaredError += outputSpikesManual.Select((t, j) => Math.Pow(t.Time - outputSpikeTimes2[j].Time, 2)).Sum();
+				var meanSquaredError = outputSpikesManual.Select((t, j) => Math.Pow(t.Time - outputSpikeTimes2[j].Time, 2)).Sum();
 				meanSquaredError /= outputSpikesManual.Count;
 
 				// Print the Mean-Squared Error to the console
