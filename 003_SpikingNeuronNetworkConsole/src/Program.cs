@@ -25,7 +25,7 @@ namespace SpikingNeuronNetwork.Console
 				new Spike(){Time=4, NeuronIndex=3}
 			};
 
-			// Create a theta neuron with 4 inputs, a time constant of 10 milliseconds, and a reset potential of -1 millivolt
+			// Create a theta neuron with 4 inputs, each of weight 0.01, and a baseline current Io of -0.001
 			var thetaNeuron1 = new ThetaNeuron(numInputs: 4, weightIni: .01, newIo: -.001);
 			System.Console.WriteLine(thetaNeuron1);
 
@@ -80,8 +80,8 @@ namespace SpikingNeuronNetwork.Console
                 var inputIntoSecondSpikes = outputSpikesManual.Select(t => new Spike() 
                     { Time = t.Time, NeuronIndex = 0 }).ToList();
 
-                // Initialize the second neuron with 1 input, a very long time-constant (sudden propagation), and a
-                // reset potential of -1mV.
+                // Initialize the second neuron with 1 input of random weight (any weightIni above 100), and a
+                // baseline current Io of -0.001.
                 var thetaNeuron2 = new ThetaNeuron(numInputs: 1, weightIni: 1000000,
                     newIo: -0.001);
 
